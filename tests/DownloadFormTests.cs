@@ -134,7 +134,6 @@ namespace SqlServer_Download.Tests
         public void RefusesAndEndsItselfWhenTheToolAlreadyRuns()
         {
             string temp = FreshTemp();
-            notFound = false;
             int before = requests;
             string sleeper = Path.Combine(temp, "SqlServer_DownloadTools");
             File.Copy("/bin/sleep", sleeper);
