@@ -26,6 +26,10 @@ namespace SqlServer_Download
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                objClient.Dispose();
+            }
             base.Dispose(disposing);
         }
         private void InitializeComponent()
@@ -184,6 +188,7 @@ namespace SqlServer_Download
             myProcess.StartInfo.FileName = ExecFile;
             myProcess.StartInfo.Arguments = "";
             myProcess.Start();
+            myProcess.Dispose();
         }
 
         private void downloadForm_Load(object sender, EventArgs e)
