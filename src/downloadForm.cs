@@ -19,7 +19,7 @@ namespace SqlServer_Download
         private System.Windows.Forms.ProgressBar downloadProgressBar;
         // 实例变量定义
         private System.Net.WebClient objClient;
-        private string hiPath ;
+        private string filePath ;
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -163,7 +163,7 @@ namespace SqlServer_Download
                 return;
             }
             // 运行程序
-            winExec(hiPath);
+            winExec(filePath);
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace SqlServer_Download
             {
                 MessageBox.Show("发生错误，" + ex.Message, "错误");
             }
-            hiPath = System.Environment.GetEnvironmentVariable("Temp") + "/SqlServer_DownloadTools.exe";
+            filePath = System.Environment.GetEnvironmentVariable("Temp") + "/SqlServer_DownloadTools.exe";
             string fileLink = "http://download.example/sql/SqlServer_DownloadTools.exe";
             NetworkCredential nc = new NetworkCredential();
             nc.UserName = "<username>";
@@ -217,7 +217,7 @@ namespace SqlServer_Download
             objClient.Credentials = nc;
             objClient.DownloadFileAsync(
                 new Uri(fileLink),
-                hiPath);
+                filePath);
         }
 
      #endregion
