@@ -9,8 +9,8 @@ namespace SqlServer_Download
     public class downloadForm : System.Windows.Forms.Form
     {
         private System.ComponentModel.IContainer components;
-        private System.Windows.Forms.Label totalLblDownLabel;
-        private System.Windows.Forms.Label alreadyLblDownLabel;
+        private System.Windows.Forms.Label totalDownLabel;
+        private System.Windows.Forms.Label alreadyDownLabel;
         private System.Windows.Forms.Label lblTotal;
         private System.Windows.Forms.Label lblDown;
         private System.Windows.Forms.Label totalBytesLabel;
@@ -35,8 +35,8 @@ namespace SqlServer_Download
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(downloadForm));
-            totalLblDownLabel = new System.Windows.Forms.Label();
-            alreadyLblDownLabel = new System.Windows.Forms.Label();
+            totalDownLabel = new System.Windows.Forms.Label();
+            alreadyDownLabel = new System.Windows.Forms.Label();
             lblTotal = new System.Windows.Forms.Label();
             lblDown = new System.Windows.Forms.Label();
             totalBytesLabel = new System.Windows.Forms.Label();
@@ -45,22 +45,22 @@ namespace SqlServer_Download
             downloadProgressBar = new System.Windows.Forms.ProgressBar();
             this.SuspendLayout();
 
-            // totalLblDownLabel
+            // totalDownLabel
 
-            totalLblDownLabel.AutoSize = true;
-            totalLblDownLabel.Location = new System.Drawing.Point(25, 52);
-            totalLblDownLabel.Name = "totalLblDownLabel";
-            totalLblDownLabel.Size = new System.Drawing.Size(65, 12);
-            totalLblDownLabel.TabIndex = 0;
-            totalLblDownLabel.Text = "共需下载：";
-            // alreadyLblDownLabel
+            totalDownLabel.AutoSize = true;
+            totalDownLabel.Location = new System.Drawing.Point(25, 52);
+            totalDownLabel.Name = "totalDownLabel";
+            totalDownLabel.Size = new System.Drawing.Size(65, 12);
+            totalDownLabel.TabIndex = 0;
+            totalDownLabel.Text = "共需下载：";
+            // alreadyDownLabel
 
-            alreadyLblDownLabel.AutoSize = true;
-            alreadyLblDownLabel.Location = new System.Drawing.Point(25, 82);
-            alreadyLblDownLabel.Name = "alreadyLblDownLabel";
-            alreadyLblDownLabel.Size = new System.Drawing.Size(65, 12);
-            alreadyLblDownLabel.TabIndex = 1;
-            alreadyLblDownLabel.Text = "已经下载：";
+            alreadyDownLabel.AutoSize = true;
+            alreadyDownLabel.Location = new System.Drawing.Point(25, 82);
+            alreadyDownLabel.Name = "alreadyDownLabel";
+            alreadyDownLabel.Size = new System.Drawing.Size(65, 12);
+            alreadyDownLabel.TabIndex = 1;
+            alreadyDownLabel.Text = "已经下载：";
             // lblTotal
 
             lblTotal.AutoSize = true;
@@ -123,8 +123,8 @@ namespace SqlServer_Download
             this.Controls.Add(this.totalBytesLabel);
             this.Controls.Add(this.lblDown);
             this.Controls.Add(this.lblTotal);
-            this.Controls.Add(this.alreadyLblDownLabel);
-            this.Controls.Add(this.totalLblDownLabel);
+            this.Controls.Add(this.alreadyDownLabel);
+            this.Controls.Add(this.totalDownLabel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;
